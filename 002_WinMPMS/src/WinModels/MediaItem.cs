@@ -1,0 +1,9 @@
+namespace WinModels
+{
+    public class MediaItem
+    {
+        public int id { get; set; }
+        public string name { get; set; }
+        public string path { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace WinModels
+{
+    public class PlayListTimePara
+    {
+    }
+}
