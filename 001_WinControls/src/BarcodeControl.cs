@@ -234,6 +234,11 @@ namespace WinControls
             int _height = _MControl.Height;
             if (this._dragging)
             {
+                // The offset is taken from the pointer itself: under Mono the hidden handle's
+                // MouseMove carries coordinates relative to the handle's parent.
+                Label handle = (Label)sender;
+                Point pointer = handle.Parent.PointToClient(Control.MousePosition);
+                e = new MouseEventArgs(e.Button, e.Clicks, pointer.X - handle.Left, pointer.Y - handle.Top, e.Delta);
                 switch (((Label)sender).TabIndex)
                 {
                     case 0:  // TOP_LEFT_ARROW = 0;
@@ -241,18 +246,18 @@ namespace WinControls
                         // Example: start Left 100 and width 50 cap _x at 140.
                         _x = _startl + e.X < (_startl + _startw - MIN_SIZE) ? _startl + e.X : (_startl + _startw - MIN_SIZE);
                         _y = _startt + e.Y < (_startt + _starth - MIN_SIZE) ? _startt + e.Y : (_startt + _starth - MIN_SIZE);
-                        _width = _startl + _startw - _MControl.Left;
-                        _height = _startt + _starth - _MControl.Top;
+                        _width = _startl + _startw - _x;
+                        _height = _startt + _starth - _y;
                         break;
                     case 1: // TOP_MID_ARROW = 1;
                         _y = _startt + e.Y < _startt + _starth - MIN_SIZE ? _startt + e.Y : _startt + _starth - MIN_SIZE;
-                        _height = _startt + _starth - _MControl.Top;
+                        _height = _startt + _starth - _y;
                         break;
                     case 2: // TOP_RIGHT_ARROW = 2;
                         // Dragging the right side never shrinks the width below MIN_SIZE.
                         _width = _startw + e.X > MIN_SIZE ? _startw + e.X : MIN_SIZE;
                         _y = _startt + e.Y < _startt + _starth - MIN_SIZE ? _startt + e.Y : _startt + _starth - MIN_SIZE;
-                        _height = _startt + _starth - _MControl.Top;
+                        _height = _startt + _starth - _y;
                         break;
                     case 3: // RIGHT_MID_ARROW = 3;
                         _width = _startw + e.X > MIN_SIZE ? _startw + e.X : MIN_SIZE;
@@ -266,12 +271,12 @@ namespace WinControls
                         break;
                     case 6: // BOTT_LEFT_ARROW = 6;
                         _x = _startl + e.X < (_startl + _startw - MIN_SIZE) ? _startl + e.X : (_startl + _startw - MIN_SIZE);
-                        _width = _startl + _startw - _MControl.Left;
+                        _width = _startl + _startw - _x;
                         _height = _starth + e.Y > MIN_SIZE ? _starth + e.Y : MIN_SIZE;
                         break;
                     case 7: // LEFT_MID_ARROW = 7;
                         _x = _startl + e.X < (_startl + _startw - MIN_SIZE) ? _startl + e.X : (_startl + _startw - MIN_SIZE);
-                        _width = _startl + _startw - _MControl.Left;
+                        _width = _startl + _startw - _x;
                         break;
                 }
                 // Only negative coordinates are clamped here.
