@@ -28,6 +28,8 @@ namespace WinControls.Tests
             File.WriteAllBytes(file, data);
             string expected = string.Concat(MD5.Create().ComputeHash(data).Select(b => b.ToString("x2")));
             Assert.Equal(expected, Common.GetFileMD5Str(file));
+            File.WriteAllBytes(file, new byte[0]);
+            Assert.Equal("d41d8cd98f00b204e9800998ecf8427e", Common.GetFileMD5Str(file));
             File.Delete(file);
         }
 
@@ -154,6 +156,9 @@ namespace WinControls.Tests
             BarcodeControl barcode = new BarcodeControl(button);
             object deleted = null;
             barcode.DelControl += (sender, e) => deleted = sender;
+            Exception error = null;
+            ThreadExceptionEventHandler onError = (sender, e) => error = e.Exception;
+            Application.ThreadException += onError;
             form.Show();
             try
             {
@@ -190,9 +195,23 @@ namespace WinControls.Tests
                 Xdotool("key Delete");
                 Assert.DoesNotContain(button, panel.Controls.Cast<Control>());
                 Assert.Same(button, deleted);
+                Xdotool("key Left");
+
+                // Keys pressed after a delete reach no handler of the deleted control. The menu
+                // opens at the pointer; 删除 is its fourth 22-pixel item.
+                Button other = new Button { Bounds = new System.Drawing.Rectangle(20, 120, 60, 30) };
+                panel.Controls.Add(other);
+                new BarcodeControl(other).DelControl += (sender, e) => deleted = sender;
+                Xdotool("mousemove 50 135 click 1");
+                Xdotool("click 3");
+                Xdotool("mousemove 105 214 click 1");
+                Assert.Same(other, deleted);
+                Xdotool("key Delete");
+                Assert.Null(error);
             }
             finally
             {
+                Application.ThreadException -= onError;
                 form.Dispose();
             }
         }

@@ -115,11 +115,13 @@ namespace WinControls
                 for (int i = 0; i < 8; i++)
                 {
                     // The handles are removed first, then the control and the key-catching
-                    // TextBox. DelControl is raised only after all three are gone.
+                    // TextBox, which is disposed so that it takes no more keys. DelControl is
+                    // raised only after all three are gone.
                     _MControl.Parent.Controls.Remove(_lbl[i]);
                 }
                 _MControl.Parent.Controls.Remove(_MControl);
                 _textbox.Parent.Controls.Remove(_textbox);
+                _textbox.Dispose();
                 if (this.DelControl != null)
                     this.DelControl(_MControl, e);
             }
@@ -176,8 +178,9 @@ namespace WinControls
 
             if (e.Button == System.Windows.Forms.MouseButtons.Right)
             {
-                // A right-click still sets _IsMouseDown, then opens the menu at the screen cursor
-                // position.
+                // The menu takes the mouse, so the control may get no MouseUp: _IsMouseDown is
+                // cleared before the menu opens at the screen cursor position.
+                _IsMouseDown = false;
                 cms_move.Show(Control.MousePosition);
             }
         }
@@ -479,6 +482,7 @@ namespace WinControls
                 this.DelControl(_MControl, e);
             HideHandles();
             _MControl.Parent.Controls.Remove(_MControl);
+            _textbox.Dispose();
         }
         private void ToolStripMenuItem_fullScreen_Click(object sender, EventArgs e)
         {

@@ -60,7 +60,8 @@ namespace WinControls
 
                 fileStream.Read(buffer, 0, Convert.ToInt32(readSize));
                 // Only the chunk that reaches the end of the file goes through
-                // TransformFinalBlock. Hash is read from the provider after that.
+                // TransformFinalBlock (an empty file gets an empty one below). Hash is read from
+                // the provider after that.
                 if (offset + readSize < fileStream.Length) //不是最后一个数据块
                 {
                     md5Provider.TransformBlock(buffer, 0, Convert.ToInt32(readSize), buffer, 0);
@@ -71,6 +72,8 @@ namespace WinControls
                 }
                 offset += bufferSize;
             }
+            if (fileStream.Length == 0)
+                md5Provider.TransformFinalBlock(buffer, 0, 0);
             fileStream.Close();
             byte[] hash = md5Provider.Hash;
             md5Provider.Clear();
