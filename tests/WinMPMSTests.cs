@@ -119,13 +119,13 @@ namespace WinMPMS.Tests
             epg epg = new epg();
             epg.MEDIAS.Add(NewMedia(source, 1, "my clip.mp4", 3000));
             epg.MEDIAS.Add(NewMedia(source, 2, "b.jpg", 2000));
-            string targz = Path.Combine(source, "update.tar.gz");
+            string targz = Path.Combine(source, "my update.tar.gz");
             File.WriteAllText(targz, "package");
 
             Assert.Equal("发布成功", Publish(target, epg, targz));
 
             string medias = Path.Combine(target, "aivtmedias");
-            Assert.Equal(new[] { "b.jpg", "epg.bin", "my+clip.mp4", "update.tar.gz" }, Directory.GetFiles(medias).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
+            Assert.Equal(new[] { "b.jpg", "epg.bin", "my+clip.mp4", "my+update.tar.gz" }, Directory.GetFiles(medias).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
             Assert.Equal(File.ReadAllBytes(Path.Combine(source, "my clip.mp4")), File.ReadAllBytes(Path.Combine(medias, "my+clip.mp4")));
             string epgText = File.ReadAllText(Path.Combine(medias, "epg.bin"), Encoding.UTF8);
             Assert.StartsWith("<?xml version=\"1.0\" encoding=\"utf-8\"?>", epgText);
@@ -134,14 +134,16 @@ namespace WinMPMS.Tests
             Assert.Equal(new[] { source + "/my clip.mp4", source + "/b.jpg" }, epg.MEDIAS.Select(m => m.path + "/" + m.name));
 
             byte[] uup = File.ReadAllBytes(Path.Combine(target, "uup.bin"));
-            byte[] expected = new[] { "/aivtmedias/epg.bin", "/aivtmedias/update.tar.gz", "" }
+            byte[] expected = new[] { "/aivtmedias/epg.bin", "/aivtmedias/my+update.tar.gz", "" }
                 .SelectMany(text => BitConverter.GetBytes(text.Length).Concat(Encoding.UTF8.GetBytes(text))).ToArray();
             Assert.Equal(expected, uup);
             Assert.Equal(BitConverter.GetBytes(32).Concat(Encoding.UTF8.GetBytes(Md5(uup))).ToArray(), File.ReadAllBytes(Path.Combine(target, "uup.cks")));
+
+            Assert.Equal("发布成功", Publish(NewFolder(), new epg(), null));
         }
 
         [Fact]
-        public void ShowDialog_WarnsAndWritesNothingForAMissingOrAlteredFile()
+        public void ShowDialog_WarnsForAMissingOrAlteredFileOrAFailedWrite()
         {
             string source = NewFolder(), target = NewFolder();
             epg missing = new epg();
@@ -154,6 +156,12 @@ namespace WinMPMS.Tests
             altered.MEDIAS[0].crcstring = Md5(new byte[1]);
             Assert.Equal("校验失败", Publish(target, altered, null));
             Assert.Empty(Directory.GetFileSystemEntries(target));
+
+            // A folder in the way of epg.bin makes its write fail.
+            Directory.CreateDirectory(Path.Combine(target, "aivtmedias", "epg.bin"));
+            altered.MEDIAS[0].crcstring = Md5(File.ReadAllBytes(Path.Combine(source, "a.mp4")));
+            Assert.Equal("发布错误", Publish(target, altered, null));
+            Assert.Equal(source + "/a.mp4", altered.MEDIAS[0].path + "/" + altered.MEDIAS[0].name);
         }
     }
 }

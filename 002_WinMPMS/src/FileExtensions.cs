@@ -52,14 +52,14 @@ namespace WinMPMS
         /// <param name="FilePath">反序化文件位置</param> 
         public FileExtensions Deserialize(string FilePath)
         {
-            // Opened outside a using block, so an exception while reading leaves the file handle
-            // open until collection.
+            // Opened outside a using block; CloseInput lets the reader close it even when reading
+            // throws.
             FileStream fs = new FileStream(FilePath, FileMode.Open, FileAccess.Read, FileShare.Read);
 
             XmlSerializer xml = new XmlSerializer(this.GetType());
             // DTDs and external resolution are turned off, so the settings file cannot pull in
             // outside content.
-            XmlReaderSettings settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };
+            XmlReaderSettings settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null, CloseInput = true };
             FileExtensions mySettings;
             using (XmlReader reader = XmlReader.Create(fs, settings))
             {

@@ -121,10 +121,11 @@ namespace WinMPMS
                     }
                 }
             }
-            DirectoryInfo DPath = Di.CreateSubdirectory(MediaFolderName);
+            DirectoryInfo DPath;
             #region Media
             try
             {
+                DPath = Di.CreateSubdirectory(MediaFolderName);
                 if (!string.IsNullOrWhiteSpace(Targz))
                 {
                     // The upgrade package takes one extra progress step after the media files.
@@ -162,7 +163,7 @@ namespace WinMPMS
             #endregion
             #region EPG
             // Each item's path and name are saved here, rewritten to their on-drive form for
-            // serialization, and restored after epg.bin is written.
+            // serialization, and restored after epg.bin is written, whether or not that succeeds.
             List<WinModels.MediaItem> localmedias = new List<WinModels.MediaItem>();
             foreach (var v in EPG.MEDIAS)
             {
@@ -170,32 +171,47 @@ namespace WinMPMS
                 v.path = USBMediaFolderName;
                 v.name = HttpUtility.UrlEncode(v.name);
             }
-            string epgbin = DPath + "\\" + EPGBin;
-            if (File.Exists(epgbin))
+            try
             {
-                File.Delete(epgbin);
+                try
+                {
+                    string epgbin = DPath + "\\" + EPGBin;
+                    if (File.Exists(epgbin))
+                    {
+                        File.Delete(epgbin);
+                    }
+                    // new UTF8Encoding() writes no byte-order mark.
+                    using (StreamWriter sw_epg = new StreamWriter(epgbin, false, new UTF8Encoding()))
+                    {
+                        sw_epg.Write(EPG.ToXml());
+                    }
+                }
+                finally
+                {
+                    foreach (var item in localmedias)
+                    {
+                        // Restoring matches by id, and Find returns the first match, so each id must be
+                        // unique in MEDIAS.
+                        WinModels.XML.Media tmp = EPG.MEDIAS.Find(o => o.id==item.id);
+                        tmp.path = item.path;
+                        tmp.name = item.name;
+                    }
+                }
+                #endregion
+                #region UUP.bin
+                // uup.cks holds the checksum of uup.bin, so uup.bin must be written first.
+                CreateUUPBin(SavePath);
+                #endregion
+                #region UUP.cks
+                CreateUUPCks(SavePath);
+                #endregion
             }
-            // new UTF8Encoding() writes no byte-order mark.
-            using (StreamWriter sw_epg = new StreamWriter(epgbin, false, new UTF8Encoding()))
+            catch (Exception exc)
             {
-                sw_epg.Write(EPG.ToXml());
+                MessageBox.Show("发布文件时出现下列错误，无法发布节目单。"+exc.Message, "发布错误", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                InvokeClose();
+                return;
             }
-            foreach (var item in localmedias)
-            {
-                // Restoring matches by id, and Find returns the first match, so each id must be
-                // unique in MEDIAS.
-                WinModels.XML.Media tmp = EPG.MEDIAS.Find(o => o.id==item.id);
-                tmp.path = item.path;
-                tmp.name = item.name;
-            }
-            #endregion
-            #region UUP.bin
-            // uup.cks holds the checksum of uup.bin, so uup.bin must be written first.
-            CreateUUPBin(SavePath);
-            #endregion
-            #region UUP.cks
-            CreateUUPCks(SavePath);
-            #endregion
             System.Threading.Thread.Sleep(1000);
             MessageBox.Show("节目单已成功发布到 \"" + SavePath + "\"。", "发布成功", MessageBoxButtons.OK, MessageBoxIcon.Information);
             InvokeClose();
@@ -242,7 +258,9 @@ namespace WinMPMS
             }
             else
             {
-                pb_Msg.Maximum = (int)Maximum;
+                // Never below Minimum (1): an empty playlist would otherwise leave no room for
+                // Value 1.
+                pb_Msg.Maximum = Math.Max((int)Maximum, pb_Msg.Minimum);
             }
         }
         private void InvokeSetProgressValue(object value)
@@ -266,20 +284,20 @@ namespace WinMPMS
             // text bytes.
             if (!string.IsNullOrWhiteSpace(Targz))
             {
-                path = "/" + MediaFolderName + "/" + new FileInfo(Targz).Name;
+                path = "/" + MediaFolderName + "/" + HttpUtility.UrlEncode(new FileInfo(Targz).Name);
             }
             // Layout is a 4-byte int then UTF-8 text, repeated for name, path and serial. The
-            // prefix is the character count; "/aivtmedias/epg.bin" is 19 characters, which gives
-            // prefix 19 followed by 19 bytes.
-            byte[] namelength = BitConverter.GetBytes(name.Length);
+            // prefix is the UTF-8 byte count; "/aivtmedias/epg.bin" gives prefix 19 followed by
+            // 19 bytes. The path names the package as it was copied, URL-encoded.
+            byte[] namelength = BitConverter.GetBytes(Encoding.UTF8.GetByteCount(name));
             byte[] strName = Encoding.UTF8.GetBytes(name);
-            byte[] pathlength = BitConverter.GetBytes(path.Length);
+            byte[] pathlength = BitConverter.GetBytes(Encoding.UTF8.GetByteCount(path));
             byte[] strPath = Encoding.UTF8.GetBytes(path);
 
             // Removing the backslashes turns a root such as "E:\" into "E:" for the serial-number
             // lookup, which binds the descriptor to this drive.
             string sn = new WinControls.USBSerialNumber().getSerialNumberFromDriveLetter(savePath.Replace("\\",""));
-            byte[] snlength = BitConverter.GetBytes(sn.Length);
+            byte[] snlength = BitConverter.GetBytes(Encoding.UTF8.GetByteCount(sn));
             byte[] strsn = Encoding.UTF8.GetBytes(sn);
 
             byte[] data = new byte[namelength.Length + strName.Length + pathlength.Length + strPath.Length + snlength.Length + strsn.Length];
