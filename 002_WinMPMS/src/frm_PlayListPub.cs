@@ -121,11 +121,12 @@ namespace WinMPMS
                     }
                 }
             }
-            DirectoryInfo DPath;
             #region Media
+            // One catch below covers every write to the drive: the folder, the copies, epg.bin,
+            // uup.bin and uup.cks.
             try
             {
-                DPath = Di.CreateSubdirectory(MediaFolderName);
+                DirectoryInfo DPath = Di.CreateSubdirectory(MediaFolderName);
                 if (!string.IsNullOrWhiteSpace(Targz))
                 {
                     // The upgrade package takes one extra progress step after the media files.
@@ -153,26 +154,17 @@ namespace WinMPMS
                     InvokeSetProgressValue(val);
                     File.Copy(targz.FullName, DPath.FullName + @"\" + HttpUtility.UrlEncode(targz.Name),true);
                 }
-            }
-            catch (Exception exc)
-            {
-                MessageBox.Show("发布文件时出现下列错误，无法发布节目单。"+exc.Message, "发布错误", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                InvokeClose();
-                return;
-            }
-            #endregion
-            #region EPG
-            // Each item's path and name are saved here, rewritten to their on-drive form for
-            // serialization, and restored after epg.bin is written, whether or not that succeeds.
-            List<WinModels.MediaItem> localmedias = new List<WinModels.MediaItem>();
-            foreach (var v in EPG.MEDIAS)
-            {
-                localmedias.Add(new WinModels.MediaItem() { id = v.id, name = v.name, path = v.path });
-                v.path = USBMediaFolderName;
-                v.name = HttpUtility.UrlEncode(v.name);
-            }
-            try
-            {
+                #endregion
+                #region EPG
+                // Each item's path and name are saved here, rewritten to their on-drive form for
+                // serialization, and restored after epg.bin is written, whether or not that succeeds.
+                List<WinModels.MediaItem> localmedias = new List<WinModels.MediaItem>();
+                foreach (var v in EPG.MEDIAS)
+                {
+                    localmedias.Add(new WinModels.MediaItem() { id = v.id, name = v.name, path = v.path });
+                    v.path = USBMediaFolderName;
+                    v.name = HttpUtility.UrlEncode(v.name);
+                }
                 try
                 {
                     string epgbin = DPath + "\\" + EPGBin;
