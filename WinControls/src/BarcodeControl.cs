@@ -94,14 +94,13 @@ namespace WinControls
             // before a nudge or delete.
             if (this.KeyMove != null)
                 this.KeyMove(_MControl, e);
-            // Windows key codes 37 to 40 are Left, Up, Right and Down. Each press moves the
-            // control by one pixel.
-            if (e.KeyValue == 37 || e.KeyValue == 38 || e.KeyValue == 39 || e.KeyValue == 40)
+            // Each press of an arrow key moves the control by one pixel.
+            if (e.KeyCode == Keys.Left || e.KeyCode == Keys.Up || e.KeyCode == Keys.Right || e.KeyCode == Keys.Down)
             {
-                if (e.KeyValue == 37) _MControl.Left -= 1;
-                if (e.KeyValue == 38) _MControl.Top -= 1;
-                if (e.KeyValue == 39) _MControl.Left += 1;
-                if (e.KeyValue == 40) _MControl.Top += 1;
+                if (e.KeyCode == Keys.Left) _MControl.Left -= 1;
+                if (e.KeyCode == Keys.Up) _MControl.Top -= 1;
+                if (e.KeyCode == Keys.Right) _MControl.Left += 1;
+                if (e.KeyCode == Keys.Down) _MControl.Top += 1;
                 this.MoveHandles();
                 this.ControlLocality();
                 // ControlLocality hides the control whenever it has to pull it back inside the
@@ -110,7 +109,7 @@ namespace WinControls
             }
 
             //删除键
-            if (e.KeyValue == 46)
+            if (e.KeyCode == Keys.Delete)
             {
                 for (int i = 0; i < 8; i++)
                 {
@@ -127,7 +126,7 @@ namespace WinControls
             }
 
             //CTRL键
-            if (e.KeyValue == 17)
+            if (e.KeyCode == Keys.ControlKey)
             {
                 _IsCtrlKey = true;
             }
@@ -242,7 +241,7 @@ namespace WinControls
                 Label handle = (Label)sender;
                 Point pointer = handle.Parent.PointToClient(Control.MousePosition);
                 e = new MouseEventArgs(e.Button, e.Clicks, pointer.X - handle.Left, pointer.Y - handle.Top, e.Delta);
-                switch (((Label)sender).TabIndex)
+                switch (handle.TabIndex)
                 {
                     case 0:  // TOP_LEFT_ARROW = 0;
                         // The left edge may not pass within MIN_SIZE of the fixed right edge.

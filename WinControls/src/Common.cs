@@ -14,9 +14,9 @@ namespace WinControls
         /// <summary>
         /// 清空panel所以textbox
         /// </summary>
-        public static void TextBoxClear(this Panel panle)
+        public static void TextBoxClear(this Panel panel)
         {
-            textBoxClear(panle);
+            textBoxClear(panel);
         }
         public static void ClearTextBox(this GroupBox groupBox)
         {
@@ -84,9 +84,7 @@ namespace WinControls
                 // Two lowercase hex digits per byte, giving 32 characters for MD5.
                 sb.Append(hash[i].ToString("x2"));
             }
-            string strMD5 = sb.ToString();
-
-            return strMD5;
+            return sb.ToString();
         }
 
         /// <summary>

@@ -53,7 +53,7 @@ namespace WinMPMS
                 // This is a substring test against the whole extension list, not an exact match:
                 // ".mp" is found inside ".mp4". A file with no extension gives "", which is found
                 // in any list.
-                if (extension.ToLower().IndexOf(new System.IO.FileInfo(item).Extension.ToString().ToLower()) > -1)
+                if (extension.ToLower().IndexOf(new System.IO.FileInfo(item).Extension.ToLower()) > -1)
                     return true;
             }
             // An empty file array returns false; one matching file is enough for true.

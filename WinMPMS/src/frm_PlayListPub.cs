@@ -100,10 +100,10 @@ namespace WinMPMS
             }
             DirectoryInfo Di = new DirectoryInfo(SavePath);
             string driver = Di.Root.Name;
-            DriveInfo[] DI = DriveInfo.GetDrives();
+            DriveInfo[] drives = DriveInfo.GetDrives();
             // If no drive's name matches the root of SavePath, the loop ends with no space check
             // and publishing goes on.
-            foreach (DriveInfo item in DI)
+            foreach (DriveInfo item in drives)
             {
                 if (item.Name.Equals(driver))
                 {
